@@ -83,7 +83,7 @@ namespace ClientInterceptor
                                              // The next sink may supply its own stream for the
                                              // serialized request; when it returns null a
                                              // MemoryStream is used instead, and that is what gets
-                                             // passed on.
+                                             // passed on, rewound to its start once written.
                                              Stream outStream = _NextChannelSink.GetRequestStream(msg, outHeaders);
 
                                              if(outStream == null)
@@ -105,6 +105,7 @@ namespace ClientInterceptor
                                              // response.
                                              MethodCall mcall = new MethodCall(msg);
                                              formatter.Serialize(outStream, mcall);
+                                             if (outStream.CanSeek) outStream.Position = 0;
 
                                              // send stream and determine response headers and stream
                                              ITransportHeaders inHeaders = null;

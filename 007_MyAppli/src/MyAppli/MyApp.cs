@@ -25,7 +25,7 @@ class MyApp
     try
     {
       MyServerChannel = new TcpServerChannel(port);
-      ChannelServices.RegisterChannel(MyServerChannel, true);
+      ChannelServices.RegisterChannel(MyServerChannel, false);
     }
     catch 
     {
