@@ -13,7 +13,6 @@ namespace BackEnd.Tests
     /// </summary>
     public class ProgramTests
     {
-        /// <summary>A running program, its typed input and all it has printed.</summary>
         static string OutputFolder(string part)
         {
             // This assembly lies in Tests/bin/CONFIGURATION/net48, a program in PART/bin/CONFIGURATION/net48.
@@ -21,6 +20,7 @@ namespace BackEnd.Tests
             return Path.Combine(tail.Parent.Parent.Parent.Parent.FullName, part, "bin", tail.Parent.Name, tail.Name);
         }
 
+        /// <summary>A running program, its typed input and all it has printed.</summary>
         sealed class Program : IDisposable
         {
             readonly Process process;
