@@ -59,13 +59,14 @@ namespace RemoteQueue {
     /// </summary>
     public static string deQHighPQ() {
       while (true) {
-        // check whether HighPQ is empty or not
+        // check whether HighPQ is empty or not under its lock
         // ,and if it is empty, go to sleep for 100millisec
+        Monitor.Enter(MessageReceiver.HighPQ);
         if (MessageReceiver.HighPQ.Count == 0) {
+          Monitor.Exit(MessageReceiver.HighPQ);
           Thread.Sleep(100);
         }
         else {
-          Monitor.Enter(MessageReceiver.HighPQ);
           break;
         }
       }
@@ -109,13 +110,14 @@ namespace RemoteQueue {
     /// </summary>
     public static string deQLowPQ() {
       while (true) {
-        // check whether LowPQ is empty or not
+        // check whether LowPQ is empty or not under its lock
         // ,and if it is empty, go to sleep for 100millisec
+        Monitor.Enter(MessageReceiver.LowPQ);
         if (MessageReceiver.LowPQ.Count == 0) {
+          Monitor.Exit(MessageReceiver.LowPQ);
           Thread.Sleep(100);
         }
         else {
-          Monitor.Enter(MessageReceiver.LowPQ);
           break;
         }
       }
