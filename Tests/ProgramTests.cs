@@ -76,8 +76,8 @@ namespace BackEnd.Tests
             }
         }
 
-        const string QueueServer = "007_MyAppli/src/Server";
-        const string QueueClient = "006_Client/src/Client";
+        const string QueueServer = "src/Server";
+        const string QueueClient = "src/Client";
 
         static void SendToQueueServer(string workingFolder, string expected)
         {
@@ -135,11 +135,11 @@ namespace BackEnd.Tests
 
         static string AskClockServer(string port)
         {
-            using (Program server = new Program("007_MyAppli/src/MyAppli", "ClockServer.exe"))
+            using (Program server = new Program("src/ClockServer", "ClockServer.exe"))
             {
                 server.Type(port);
                 server.WaitFor("Server set up successfully on port " + port);
-                using (Program client = new Program("006_Client/src/MyAppli", "ClockClient.exe"))
+                using (Program client = new Program("src/ClockClient", "ClockClient.exe"))
                 {
                     client.Type(port, "");
                     client.WaitForExit();
