@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Runtime.Remoting.Channels;
-using ServerInterceptor;
 
 namespace ServerInterceptor
 {

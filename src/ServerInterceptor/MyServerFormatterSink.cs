@@ -64,16 +64,14 @@ namespace ServerInterceptor
             fmt.SurrogateSelector = null;
             fmt.Context = new StreamingContext(StreamingContextStates.Other);
 
-            IMessage reqMsg = null;
-
             MyMessage msg = (MyMessage)fmt.Deserialize(requestStream);
 
-            String uri1 = (String)msg.Properties["__Uri"];
-            int lastOfDoubleSlash = uri1.LastIndexOf("/");
-            if (lastOfDoubleSlash != -1)
+            String uri = (String)msg.Properties["__Uri"];
+            int lastSlash = uri.LastIndexOf("/");
+            if (lastSlash != -1)
             {
-                uri1 = uri1.Substring(lastOfDoubleSlash);
-                msg.Properties["__Uri"] = uri1;
+                uri = uri.Substring(lastSlash);
+                msg.Properties["__Uri"] = uri;
             }
 
             try
@@ -93,8 +91,7 @@ namespace ServerInterceptor
                     }
             }
             catch (Exception e) { }
-            MethodCall methodcall = msg.ConvertMyMessagePropertiesToMethodCall();
-            reqMsg = methodcall;
+            IMessage reqMsg = msg.ConvertMyMessagePropertiesToMethodCall();
 
 
             ServerProcessing spres = _NextChannelSink.ProcessMessage(
@@ -133,7 +130,7 @@ namespace ServerInterceptor
             ContextLogAndValidateProperty prop =
                 (ContextLogAndValidateProperty)ctx.GetProperty("ContextLogAndValidateProperty");
             string val = prop.getValue(ClientIP);
-            if (val == "1") //H IGH
+            if (val == "1") // high
                 return true;
             return false;
         }
