@@ -109,7 +109,7 @@ namespace ClientInterceptor
 
                                              // send stream and determine response headers and stream
                                              ITransportHeaders inHeaders = null;
-                                             Stream inStream = new MemoryStream();
+                                             Stream inStream = null;
                                              // The request goes out as the MethodCall copy rather
                                              // than the original message, and this call blocks
                                              // until the transport fills inHeaders and inStream
@@ -122,7 +122,7 @@ namespace ClientInterceptor
                                              // stream holding any other root type throws
                                              // InvalidCastException instead of yielding an error
                                              // message.
-                                             MyFormatters.MyMessage response = (MyFormatters.MyMessage)formatter.Deserialize(inStream);
+                                             MyMessage response = (MyMessage)formatter.Deserialize(inStream);
                                              return response.ConvertMyMessagePropertiesToMethodResponse(mcall);
                                            }
         }

@@ -11,7 +11,7 @@ namespace MyAppli
 			Console.WriteLine("Client:\n=======\n");
 			Console.WriteLine("Server IP = localhost.");
 			Console.WriteLine("\nEnter server's port number:\n");
-			String portNum = Console. ReadLine();
+			String portNum = Console.ReadLine();
 
 			// Next, configure the remoting properties from the config file.
 			try

@@ -76,7 +76,7 @@ namespace Server
 
 			Console.WriteLine("\n\nServer set up successfully on port 220.");
 
-			// PRIORITY OF THREADS PROCESSING MSG IN H.PQ and L.PQ is ASSIGNED correctly
+			// The thread processing the high priority queue runs at the highest priority, the low one at the lowest.
 			
 			tHighPQ = new Thread(new ThreadStart(tS.TF_HighPQ_Process));
 			// Priority is set before Start so the thread runs at Highest from its first step.
