@@ -51,7 +51,7 @@ namespace ServerInterceptor
                 }
                 FileOK = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 FileOK = false;
             }

@@ -90,7 +90,7 @@ namespace ServerInterceptor
                         Logger("Client IP = " + ClientIP + " ; Client Priority = Low.");
                     }
             }
-            catch (Exception e) { }
+            catch (Exception) { }
             IMessage reqMsg = msg.ConvertMyMessagePropertiesToMethodCall();
 
 
