@@ -44,8 +44,8 @@ namespace ServerInterceptor
                 foreach (XmlNode node in xmlnode)
                 {
                     String temp = node.InnerText;
-                    char[] seperators = { ':' };
-                    string[] stringdata = temp.Split(seperators, 2);
+                    char[] separators = { ':' };
+                    string[] stringdata = temp.Split(separators, 2);
                     Clients.Add(stringdata[0]);
                     Priority.Add(stringdata[1]);
                 }
