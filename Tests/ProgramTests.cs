@@ -13,11 +13,11 @@ namespace BackEnd.Tests
     /// </summary>
     public class ProgramTests
     {
-        static string OutputFolder(string part)
+        static string OutputFolder(string project)
         {
-            // This assembly lies in Tests/bin/CONFIGURATION/net48, a program in PART/bin/CONFIGURATION/net48.
+            // This assembly lies in Tests/bin/CONFIGURATION/net48, a program in PROJECT/bin/CONFIGURATION/net48.
             DirectoryInfo tail = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            return Path.Combine(tail.Parent.Parent.Parent.Parent.FullName, part, "bin", tail.Parent.Name, tail.Name);
+            return Path.Combine(tail.Parent.Parent.Parent.Parent.FullName, project, "bin", tail.Parent.Name, tail.Name);
         }
 
         /// <summary>A running program, its typed input and all it has printed.</summary>
@@ -26,9 +26,9 @@ namespace BackEnd.Tests
             readonly Process process;
             readonly StringBuilder output = new StringBuilder();
 
-            public Program(string part, string exe, string workingFolder = null)
+            public Program(string project, string exe, string workingFolder = null)
             {
-                string folder = OutputFolder(part);
+                string folder = OutputFolder(project);
                 process = new Process();
                 process.StartInfo = new ProcessStartInfo("mono", Path.Combine(folder, exe))
                 {
